@@ -135,7 +135,7 @@ public class MagStripe2Tests
 		Symbol.MagStripe2.MagStripe2 reader = Open();
 		reader.Swipe();
 		Next<StatusData>(s => s.State == States.READY);
-		reader.Dispose();
+		Assert.True(System.Threading.Tasks.Task.Run(reader.Dispose).Wait(5000), "Dispose did not end the wait");
 		Assert.Equal(States.IDLE, Next<StatusData>(s => true).State);
 		Assert.Equal(States.STOPPED, Next<StatusData>(s => true).State);
 		Assert.Equal(Results.NOTENABLED, reader.Swipe());
