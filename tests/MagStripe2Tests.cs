@@ -135,6 +135,7 @@ public class MagStripe2Tests
 		Symbol.MagStripe2.MagStripe2 reader = Open();
 		reader.Swipe();
 		Next<StatusData>(s => s.State == States.READY);
+		Assert.Equal(Results.PENDING, reader.Swipe());
 		Assert.True(System.Threading.Tasks.Task.Run(reader.Dispose).Wait(5000), "Dispose did not end the wait");
 		Assert.Equal(States.IDLE, Next<StatusData>(s => true).State);
 		Assert.Equal(States.STOPPED, Next<StatusData>(s => true).State);
@@ -155,8 +156,17 @@ public class MagStripe2Tests
 		Assert.Equal(2048, component.GetMagStripe2().Config.BufferSize);
 		Next<StatusData>(s => s.State == States.READY);
 
-		component.EnableMagstripe = false;
+		component.Dispose();
 		Assert.Null(component.GetMagStripe2());
 		Next<StatusData>(s => s.State == States.STOPPED);
+
+		// a handler may disable the component
+		Symbol.MagStripe2.Design.MagStripe2 stopping = new Symbol.MagStripe2.Design.MagStripe2();
+		stopping.DeviceName = SwipeFile(Visa);
+		stopping.OnSwipe += d => stopping.EnableMagstripe = false;
+		stopping.OnStatus += pEvents.Add;
+		stopping.EnableMagstripe = true;
+		Next<StatusData>(s => s.State == States.STOPPED);
+		Assert.Null(stopping.GetMagStripe2());
 	}
 }

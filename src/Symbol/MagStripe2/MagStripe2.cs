@@ -20,6 +20,7 @@ namespace Symbol.MagStripe2
 		private IntPtr pHandle;
 		private Thread pThread = null;
 		private volatile bool pbDisposed = false;
+		private volatile bool pbReading = false;
 
 		public delegate void OnSwipeHandler(MagStripeData magData);
 		public event OnSwipeHandler OnSwipe;
@@ -48,7 +49,11 @@ namespace Symbol.MagStripe2
 			{
 				if (pbDisposed)
 					return Results.NOTENABLED;
+				// a swipe already waits; its card answers this call too
+				if (pbReading)
+					return Results.PENDING;
 
+				pbReading = true;
 				pThread = new Thread(new ThreadStart(Wait));
 				pThread.IsBackground = true;
 				pThread.Start();
@@ -65,6 +70,7 @@ namespace Symbol.MagStripe2
 			Results result = Results.MSR_ERR_TIMEOUT;
 			while (!pbDisposed && result == Results.MSR_ERR_TIMEOUT)
 				result = MSR_Read(pHandle, buffer, buffer.Length, 100, out nLength);
+			pbReading = false;
 
 			Status(EventTypes.STATE_CHANGE, States.IDLE, Results.SUCCESS);
 			if (pbDisposed)

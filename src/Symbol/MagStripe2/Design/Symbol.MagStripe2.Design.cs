@@ -45,7 +45,8 @@ namespace Symbol.MagStripe2.Design
 		{
 			if (pOnSwipe != null)
 				pOnSwipe(magData);
-			pMagStripe2.Swipe();
+			if (pMagStripe2 != null)
+				pMagStripe2.Swipe();
 		}
 
 		
@@ -113,6 +114,12 @@ namespace Symbol.MagStripe2.Design
 		{
 		}
 
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+				Disable();
+			base.Dispose(disposing);
+		}
 		
 	} // end class magstripe2
 }
