@@ -89,7 +89,7 @@ namespace Symbol.MagStripe2
 			//Deletes sentinel set(s) from the list
 			public Results Delete(string startSentinel, string endSentinel)
 			{
-				Results sRes = (Results)Symbol.MagStripe2.Results.ITEM_NOTFOUND;
+				Results sRes = Results.ITEM_NOTFOUND;
 
 				for (int i = 0; i < pSentinelSets.Count; i++)
 				{
@@ -98,7 +98,7 @@ namespace Symbol.MagStripe2
 					{
 						pSentinelSets.RemoveAt(i);
 						i--;
-						sRes =  (Results)Symbol.MagStripe2.Results.SUCCESS;
+						sRes = Results.SUCCESS;
 					}
 				}
 				
