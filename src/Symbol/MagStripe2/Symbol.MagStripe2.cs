@@ -289,15 +289,15 @@ namespace Symbol.MagStripe2
 	internal enum WaitResult : uint
 	{
 		WAIT_OBJECT_0 = 0x00000000,
-		WAIT_OBJECT_1 = unchecked((uint)((0x00000000)+1)),
-		WAIT_OBJECT_2 = unchecked((uint)((0x00000000)+2)),
-		WAIT_OBJECT_3 = unchecked((uint)((0x00000000)+3)),
-		WAIT_OBJECT_4 = unchecked((uint)((0x00000000)+4)),
-		WAIT_OBJECT_5 = unchecked((uint)((0x00000000)+5)),
-		WAIT_OBJECT_6 = unchecked((uint)((0x00000000)+6)),
-		WAIT_TIMEOUT = unchecked((uint)(258)),
-		WAIT_FAILED = unchecked((uint)(-1)),
-		WAIT_ABANDONED = unchecked((uint)(128)),
+		WAIT_OBJECT_1 = 0x00000001,
+		WAIT_OBJECT_2 = 0x00000002,
+		WAIT_OBJECT_3 = 0x00000003,
+		WAIT_OBJECT_4 = 0x00000004,
+		WAIT_OBJECT_5 = 0x00000005,
+		WAIT_OBJECT_6 = 0x00000006,
+		WAIT_TIMEOUT = 258,
+		WAIT_FAILED = 0xFFFFFFFF,
+		WAIT_ABANDONED = 128,
 	} // enum WaitResult
 
 	[StructLayout(LayoutKind.Sequential)]
